@@ -132,7 +132,7 @@ namespace Lorvevex.Panels
             var current = cboLojaFiltro.SelectedItem as string;
             // Detach the handler while the items are rebuilt, so clearing and refilling the list
             // doesn't call RefreshHistory once per change; it is attached again after the
-            // selection is restored.
+            // selection is restored, and the history is refreshed once at the end.
             cboLojaFiltro.SelectedIndexChanged -= cboLojaFiltro_SelectedIndexChanged;
             cboLojaFiltro.Items.Clear();
             cboLojaFiltro.Items.Add(TodasLojasLabel);
@@ -144,6 +144,7 @@ namespace Lorvevex.Panels
             int idx = !string.IsNullOrEmpty(current) ? cboLojaFiltro.Items.IndexOf(current) : -1;
             cboLojaFiltro.SelectedIndex = idx >= 0 ? idx : 0;
             cboLojaFiltro.SelectedIndexChanged += cboLojaFiltro_SelectedIndexChanged;
+            RefreshHistory();
         }
 
         private void cboLojaFiltro_SelectedIndexChanged(object sender, EventArgs e)
