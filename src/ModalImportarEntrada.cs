@@ -328,7 +328,8 @@ namespace Lorvevex
             }
 
             text = text.Trim();
-            if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out value))
+            // Without thousands separators, so that "2,5" reaches the retry and reads as 2.5.
+            if (decimal.TryParse(text, NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 return true;
             }

@@ -75,7 +75,10 @@ namespace Lorvevex.Printing
                 Build(CapsuleTitle,
                     CapsuleHeaderLines(storeName, documentDate, documentNumberText, sourceFileName, importedAt, currency, exchangeRate),
                     columns, rows, totals, storeLogo, CapsuleFooter(storeAddress, storeContact, storeFiscalId), printedBefore).Save(path);
-                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+                // Windows opens the file with its associated viewer; elsewhere (Mono) xdg-open does.
+                Process.Start(Environment.OSVersion.Platform == PlatformID.Unix
+                    ? new ProcessStartInfo("xdg-open", "\"" + path + "\"") { UseShellExecute = false }
+                    : new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

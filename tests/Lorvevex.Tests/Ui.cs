@@ -33,7 +33,7 @@ namespace Lorvevex.Tests
         public static readonly List<string> Messages = new List<string>();
 
         private static readonly StubServer Server;
-        private static readonly Queue<Action<Form>> Answers = new Queue<Action<Form>>();
+        private static readonly Queue<Step> Answers = new Queue<Step>();
         private static System.Windows.Forms.Timer _timer;
 
         static Ui()
@@ -109,19 +109,36 @@ namespace Lorvevex.Tests
             Field<Button>(owner, buttonField).PerformClick();
         }
 
-        /// <summary>The next modal dialog gets this answer, in the order given.</summary>
-        public static void Answer(params Action<Form>[] answers)
+        /// <summary>Raises a private event handler of a form or panel, as its control would.</summary>
+        public static void Raise(object owner, string handler, EventArgs args)
         {
-            foreach (var a in answers) Answers.Enqueue(a);
+            owner.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, new object[] { null, args });
+        }
+
+        /// <summary>One answer: what the open dialog must show before it is given.</summary>
+        public class Step
+        {
+            public Func<Form, bool> Ready;
+            public Action<Form> Act;
+        }
+
+        /// <summary>
+        /// The next modal dialogs get these answers, in the order given. Each answer runs on its
+        /// own turn of the message loop, so a dialog that it opens gets the next answer.
+        /// </summary>
+        public static void Answer(params Step[] steps)
+        {
+            foreach (var step in steps) Answers.Enqueue(step);
             if (_timer == null)
             {
                 _timer = new System.Windows.Forms.Timer { Interval = 100 };
                 _timer.Tick += (s, e) =>
                 {
                     if (Answers.Count == 0) return;
-                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible
-                        && f.GetType().Namespace == "System.Windows.Forms");
-                    if (dialog != null) Answers.Dequeue()(dialog);
+                    Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                    if (dialog == null || !Answers.Peek().Ready(dialog)) return;
+                    Action<Form> act = Answers.Dequeue().Act;
+                    dialog.BeginInvoke((Action)(() => act(dialog)));
                 };
             }
             _timer.Start();
@@ -129,24 +146,38 @@ namespace Lorvevex.Tests
 
         public static bool Answered => Answers.Count == 0;
 
-        /// <summary>A file dialog: type the path and press Save or Open.</summary>
-        public static Action<Form> File(string path)
+        /// <summary>Acts on the program's own dialog of that name once it is ready.</summary>
+        public static Step On(string formName, Action<Form> act, Func<Form, bool> ready = null)
         {
-            return dialog =>
+            return new Step { Ready = f => f.Name == formName && (ready == null || ready(f)), Act = act };
+        }
+
+        /// <summary>A file dialog: type the path and press Save or Open.</summary>
+        public static Step File(string path)
+        {
+            return new Step
             {
-                var controls = dialog.Controls.Cast<Control>().ToList();
-                controls.OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
-                controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+                Ready = f => f.GetType().Name == "DialogForm",
+                Act = dialog =>
+                {
+                    var controls = dialog.Controls.Cast<Control>().ToList();
+                    controls.OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
+                    controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+                }
             };
         }
 
         /// <summary>A message box: note its text and press the button.</summary>
-        public static Action<Form> Press(string button)
+        public static Step Press(string button)
         {
-            return dialog =>
+            return new Step
             {
-                Messages.Add((string)dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog));
-                dialog.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
+                Ready = f => f.GetType().Name == "MessageBoxForm",
+                Act = dialog =>
+                {
+                    Messages.Add((string)dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog));
+                    dialog.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
+                }
             };
         }
 

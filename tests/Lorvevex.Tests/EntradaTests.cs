@@ -1,0 +1,213 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Lorvevex.Api;
+using Lorvevex.Config;
+using Lorvevex.Panels;
+using Lorvevex.Stock;
+using Xunit;
+
+namespace Lorvevex.Tests
+{
+    public class EntradaTests
+    {
+        private static PanelStock Open(MainForm main)
+        {
+            main.Show();
+            var panel = Ui.Field<PanelStock>(main, "_panelStock");
+            var lojas = Ui.Field<ComboBox>(panel, "cboLojaFiltro");
+            Ui.Pump(() => lojas.Items.Count == 4);
+            return panel;
+        }
+
+        private static decimal StockOf(string reference, int storeId)
+        {
+            var client = new VendusApiClient(Ui.ApiKey, Ui.VendusUrl);
+            VendusProduct product = client.GetProductsAsync(reference).Result.Single(p => p.Reference == reference);
+            return product.StockByStore.Where(s => s.StoreId == storeId).Select(s => s.Quantity).SingleOrDefault();
+        }
+
+        /// <summary>Importar Entrada as a user runs it: store, file, preview, Importar, summary.</summary>
+        private static string[] Import(PanelStock panel, string store, string file)
+        {
+            string[] statuses = null;
+            Ui.Answer(
+                Ui.On("ModalImportarEntrada", modal =>
+                {
+                    Ui.Field<ComboBox>(modal, "cboLoja").SelectedItem = Ui.Field<ComboBox>(modal, "cboLoja").Items
+                        .Cast<VendusStore>().Single(s => s.Title == store);
+                    Ui.Click(modal, "btnEscolherFicheiro");
+                }),
+                Ui.File(file),
+                Ui.On("ModalImportarEntrada", modal =>
+                {
+                    statuses = Ui.Field<DataGridView>(modal, "dgvPreview").Rows.Cast<DataGridViewRow>()
+                        .Select(r => r.Cells["Referencia"].Value + ": " + r.Cells["Estado"].Value).ToArray();
+                    Ui.Click(modal, "btnConfirmarImportacao");
+                }, ready: modal => Ui.Field<Button>(modal, "btnConfirmarImportacao").Enabled),
+                Ui.Press("OK"));
+            Ui.Click(panel, "btnImportar");
+            Assert.True(Ui.Answered);
+            return statuses;
+        }
+
+        [Fact]
+        public void Importar_updates_Vendus_numbers_saves_and_sends_the_entry()
+        {
+            Ui.Reset();
+            Ui.SignIn();
+            string csv = Path.Combine(Ui.WorkDir, "entrada.csv");
+            File.WriteAllText(csv, "Referencia;EAN;Quantidade;Loja;Obs\r\n" +
+                "AH-52;;5;Loja Baixa;caixa 1\r\nOL-01;;2,5;;\r\nXX-99;;1;;\r\nSB-03;;0;;\r\nLT-12;;abc;;\r\n" +
+                "AC-10;;3;Loja Principal;\r\n;5601234000080;4;;\r\n;;4;;\r\n", new UTF8Encoding(false));
+            decimal ah52 = StockOf("AH-52", 12), ol01 = StockOf("OL-01", 12), ms02 = StockOf("MS-02", 12);
+
+            using (var main = new MainForm())
+            {
+                PanelStock panel = Open(main);
+                string[] preview = Import(panel, "Loja Baixa", csv);
+
+                // The row for another store is left out; each other row shows why it can or can't go.
+                Assert.Equal(new[]
+                {
+                    "AH-52: Pronto a importar", "OL-01: Pronto a importar", "XX-99: Produto não encontrado",
+                    "SB-03: Quantidade tem de ser maior que zero", "LT-12: Quantidade inválida",
+                    "5601234000080: Pronto a importar", ": Sem referência nem código de barras"
+                }, preview);
+                Assert.Equal("Importação concluída: 3 com sucesso, 4 com falha.", Ui.Messages.Single());
+
+                Assert.Equal(ah52 + 5, StockOf("AH-52", 12));
+                Assert.Equal(ol01 + 2.5m, StockOf("OL-01", 12));
+                Assert.Equal(ms02 + 4, StockOf("MS-02", 12));
+
+                StockBatch saved = StockBatchStore.LoadAll().Single();
+                Assert.Equal("Entrada", saved.DocumentLabel);
+                Assert.True(saved.DocumentNumber > 0);
+                Assert.Equal(12, saved.StoreId);
+                Assert.Equal(7, saved.Lines.Count);
+                var fromServer = new LorvevexApiClient("test-token", Ui.LorvevexUrl).GetEntradasAsync().Result;
+                Assert.Contains(fromServer, b => b.Id == saved.Id && b.Lines.Count == 7);
+
+                var grid = Ui.Field<DataGridView>(panel, "dgvHistorico");
+                Assert.Equal(saved.Id, grid.SelectedRows.Cast<DataGridViewRow>().Single().Tag);
+            }
+        }
+
+        [Fact]
+        public void Without_the_server_the_entries_get_local_numbers_under_the_saved_label()
+        {
+            Ui.Reset();
+            var settings = AppSettings.Load();
+            settings.DocumentLabel = "Guia";
+            settings.Save();
+            // No session: the server refuses the number, and the local counter gives it.
+            string csv = Path.Combine(Ui.WorkDir, "local.csv");
+            File.WriteAllText(csv, "Referencia;Quantidade\r\nSB-03;1\r\n", new UTF8Encoding(false));
+            using (var main = new MainForm())
+            {
+                PanelStock panel = Open(main);
+                Import(panel, "Loja Principal", csv);
+                Import(panel, "Loja Principal", csv);
+            }
+
+            Assert.All(Ui.Messages, m => Assert.Contains("Aviso: não foi possível sincronizar", m));
+            var numbers = StockBatchStore.LoadAll().OrderBy(b => b.DocumentNumber).Select(b => b.DocumentLabel + " " + b.DocumentNumber);
+            Assert.Equal(new[] { "Guia 1", "Guia 2" }, numbers);
+        }
+
+        [Fact]
+        public void The_sample_file_is_written_and_reads_back_as_a_ready_row()
+        {
+            Ui.Reset();
+            Ui.SignIn();
+            string sample = Path.Combine(Ui.WorkDir, "exemplo_entrada.csv");
+            string[] preview = null;
+            using (var main = new MainForm())
+            {
+                PanelStock panel = Open(main);
+                Ui.Answer(
+                    Ui.On("ModalImportarEntrada", modal => Ui.Raise(modal, "linkBaixarExemplo_LinkClicked", new LinkLabelLinkClickedEventArgs(null))),
+                    Ui.File(sample),
+                    Ui.On("ModalImportarEntrada", modal =>
+                    {
+                        Ui.Field<ComboBox>(modal, "cboLoja").SelectedItem = Ui.Field<ComboBox>(modal, "cboLoja").Items
+                            .Cast<VendusStore>().Single(s => s.Title == "Loja Principal");
+                        Ui.Click(modal, "btnEscolherFicheiro");
+                    }),
+                    Ui.File(sample),
+                    Ui.On("ModalImportarEntrada", modal =>
+                    {
+                        preview = Ui.Field<DataGridView>(modal, "dgvPreview").Rows.Cast<DataGridViewRow>()
+                            .Select(r => r.Cells["Referencia"].Value + " " + r.Cells["Quantidade"].Value + ": " + r.Cells["Estado"].Value).ToArray();
+                        Ui.Click(modal, "btnCancelar");
+                    }, ready: modal => Ui.Field<Button>(modal, "btnConfirmarImportacao").Enabled));
+                Ui.Click(panel, "btnImportar");
+                Assert.True(Ui.Answered);
+            }
+
+            Assert.Equal("Referencia;Quantidade;Loja\r\nAH-52;10;Loja Principal\r\n", File.ReadAllText(sample));
+            Assert.Equal(new[] { "AH-52 10: Pronto a importar" }, preview);
+        }
+
+        [Fact]
+        public void Detalhes_prints_the_capsule_with_logo_and_footer_and_marks_the_second_copy()
+        {
+            Ui.Reset();
+            Ui.SignIn();
+            string logo = Path.Combine(Ui.WorkDir, "logo.png");
+            using (var bmp = new Bitmap(40, 20))
+            {
+                using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Red);
+                bmp.Save(logo, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            StoreSettingsStore.Save(new StoreDocumentSettings
+            {
+                StoreId = 11, StoreName = "Loja Principal", LogoFileName = StoreSettingsStore.ImportLogo(11, logo),
+                Address = "Av. Julius Nyerere 200", Contact = "+258 84 100 2000", FiscalId = "400123456"
+            });
+            StockBatch batch = Batches.Make(11, "Loja Principal", 7,
+                Batches.Line("AH-52", 4, 2.5m), Batches.Line("OL-01", 2, 180), Batches.Line("XX-99", 1, null, success: false));
+            StockBatchStore.Add(batch);
+
+            string first = Path.Combine(Ui.WorkDir, "primeira.pdf"), second = Path.Combine(Ui.WorkDir, "segunda.pdf");
+            // The system's PDF viewer is a script here that notes the file it is asked to open.
+            string viewer = Path.Combine(Ui.WorkDir, "bin"), opened = Path.Combine(Ui.WorkDir, "opened.txt");
+            Directory.CreateDirectory(viewer);
+            File.WriteAllText(Path.Combine(viewer, "xdg-open"), "#!/bin/sh\necho \"$1\" > '" + opened + "'\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(viewer, "xdg-open")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", viewer + ":" + Environment.GetEnvironmentVariable("PATH"));
+            using (var main = new MainForm())
+            {
+                PanelStock panel = Open(main);
+                Ui.Answer(
+                    Ui.On("ModalDetalhesEntrada", modal => Ui.Click(modal, "btnImprimir")),
+                    Ui.File(first),
+                    Ui.On("ModalDetalhesEntrada", modal => Ui.Click(modal, "btnImprimir")),
+                    Ui.File(second),
+                    Ui.On("ModalDetalhesEntrada", modal => { Ui.Click(modal, "btnPrevisualizar"); modal.Close(); }));
+                Ui.Raise(panel, "dgvHistorico_CellDoubleClick", new DataGridViewCellEventArgs(0, 0));
+                Assert.True(Ui.Answered);
+            }
+
+            string text = Ui.PdfText(first);
+            foreach (string expected in new[] { "Loja: Loja Principal", "Documento: Entrada 7/" + DateTime.Now.Year, "entrada7.csv",
+                "Moeda: MTN", "Produto AH-52", "Produto OL-01", "Artigos: 2", "Total PVP: 370",
+                "1 linha falhou", "Av. Julius Nyerere 200", "Contacto: +258 84 100 2000", "NUIT: 400123456" })
+                Assert.Contains(expected, text);
+            Assert.DoesNotContain("XX-99", text);
+            Assert.DoesNotContain("2ª via", text);
+            Assert.Contains("/Image", Encoding.ASCII.GetString(File.ReadAllBytes(first)));
+
+            Assert.Contains("2ª via", Ui.PdfText(second));
+            Assert.Equal(2, StockBatchStore.LoadAll().Single().PrintCount);
+
+            Ui.Pump(() => File.Exists(opened));
+            string preview = File.ReadAllText(opened).Trim();
+            Assert.Contains("2ª via", Ui.PdfText(preview));
+            Assert.Contains("Total PVP: 370", Ui.PdfText(preview));
+        }
+    }
+}
