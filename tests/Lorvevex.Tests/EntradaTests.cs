@@ -209,5 +209,33 @@ namespace Lorvevex.Tests
             Assert.Contains("2ª via", Ui.PdfText(preview));
             Assert.Contains("Total PVP: 370", Ui.PdfText(preview));
         }
+
+        [Fact]
+        public void A_long_capsule_repeats_the_table_header_and_numbers_its_pages()
+        {
+            Ui.Reset();
+            var lines = Enumerable.Range(1, 70).Select(i => Batches.Line("R-" + i, 1, 10)).ToArray();
+            StockBatchStore.Add(Batches.Make(12, "Loja Baixa", 9, lines));
+            string file = Path.Combine(Ui.WorkDir, "longa.pdf");
+            using (var main = new MainForm())
+            {
+                main.Show();
+                var panel = Ui.Field<PanelStock>(main, "_panelStock");
+                Ui.Answer(
+                    Ui.On("ModalDetalhesEntrada", modal => Ui.Click(modal, "btnImprimir")),
+                    Ui.File(file),
+                    Ui.On("ModalDetalhesEntrada", modal => modal.Close()));
+                Ui.Raise(panel, "dgvHistorico_CellDoubleClick", new DataGridViewCellEventArgs(0, 0));
+                Assert.True(Ui.Answered);
+            }
+
+            string[] pages = Ui.PdfText(file).Split('\f').Where(p => p.Trim().Length > 0).ToArray();
+            Assert.Equal(2, pages.Length);
+            Assert.All(pages, p => Assert.Contains("Código", p));
+            Assert.Contains("Página 1 de 2", pages[0]);
+            Assert.Contains("R-70", pages[1]);
+            Assert.Contains("Página 2 de 2", pages[1]);
+            Assert.Contains("Total PVP: 700", pages[1]);
+        }
     }
 }
