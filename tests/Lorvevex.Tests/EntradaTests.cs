@@ -211,7 +211,7 @@ namespace Lorvevex.Tests
         }
 
         [Fact]
-        public void A_long_capsule_repeats_the_table_header_and_numbers_its_pages()
+        public void A_long_capsule_repeats_the_table_header_and_a_cancelled_save_is_no_print()
         {
             Ui.Reset();
             var lines = Enumerable.Range(1, 70).Select(i => Batches.Line("R-" + i, 1, 10)).ToArray();
@@ -221,7 +221,10 @@ namespace Lorvevex.Tests
             {
                 main.Show();
                 var panel = Ui.Field<PanelStock>(main, "_panelStock");
+                // A cancelled save is not a print: the next one is still the first copy.
                 Ui.Answer(
+                    Ui.On("ModalDetalhesEntrada", modal => Ui.Click(modal, "btnImprimir")),
+                    new Ui.Step { Ready = f => f.GetType().Name == "DialogForm", Act = f => f.Controls.OfType<Button>().Single(b => b.Text == "Cancel").PerformClick() },
                     Ui.On("ModalDetalhesEntrada", modal => Ui.Click(modal, "btnImprimir")),
                     Ui.File(file),
                     Ui.On("ModalDetalhesEntrada", modal => modal.Close()));
@@ -236,6 +239,8 @@ namespace Lorvevex.Tests
             Assert.Contains("R-70", pages[1]);
             Assert.Contains("Página 2 de 2", pages[1]);
             Assert.Contains("Total PVP: 700", pages[1]);
+            Assert.DoesNotContain("2ª via", pages[0]);
+            Assert.Equal(1, StockBatchStore.LoadAll().Single().PrintCount);
         }
     }
 }
