@@ -153,6 +153,43 @@ namespace Lorvevex.Tests
         }
 
         [Fact]
+        public void An_xlsx_file_previews_from_its_first_sheet()
+        {
+            Ui.Reset();
+            Ui.SignIn();
+            string xlsx = Path.Combine(Ui.WorkDir, "entrada.xlsx");
+            const string ns = "xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"";
+            using (var zip = System.IO.Compression.ZipFile.Open(xlsx, System.IO.Compression.ZipArchiveMode.Create))
+            {
+                using (var w = new StreamWriter(zip.CreateEntry("xl/sharedStrings.xml").Open()))
+                    w.Write("<sst " + ns + "><si><t>Referência</t></si><si><t>Quantidade</t></si><si><t>OL-01</t></si></sst>");
+                using (var w = new StreamWriter(zip.CreateEntry("xl/worksheets/sheet1.xml").Open()))
+                    w.Write("<worksheet " + ns + "><sheetData>" +
+                        "<row r=\"1\"><c r=\"A1\" t=\"s\"><v>0</v></c><c r=\"B1\" t=\"s\"><v>1</v></c></row>" +
+                        "<row r=\"2\"><c r=\"A2\" t=\"s\"><v>2</v></c><c r=\"B2\"><v>3.5</v></c></row>" +
+                        "<row r=\"3\"><c r=\"A3\" t=\"inlineStr\"><is><t>FM-25</t></is></c><c r=\"B3\"><v>2</v></c></row>" +
+                        "</sheetData></worksheet>");
+            }
+            string[] preview = null;
+            using (var main = new MainForm())
+            {
+                PanelStock panel = Open(main);
+                Ui.Answer(
+                    Ui.On("ModalImportarEntrada", modal => Ui.Click(modal, "btnEscolherFicheiro")),
+                    Ui.File(xlsx),
+                    Ui.On("ModalImportarEntrada", modal =>
+                    {
+                        preview = Ui.Field<DataGridView>(modal, "dgvPreview").Rows.Cast<DataGridViewRow>()
+                            .Select(r => r.Cells["Referencia"].Value + " " + r.Cells["Quantidade"].Value + ": " + r.Cells["Estado"].Value).ToArray();
+                        Ui.Click(modal, "btnCancelar");
+                    }, ready: modal => Ui.Field<Button>(modal, "btnConfirmarImportacao").Enabled));
+                Ui.Click(panel, "btnImportar");
+                Assert.True(Ui.Answered);
+            }
+            Assert.Equal(new[] { "OL-01 3.5: Pronto a importar", "FM-25 2: Pronto a importar" }, preview);
+        }
+
+        [Fact]
         public void Detalhes_prints_the_capsule_with_logo_and_footer_and_marks_the_second_copy()
         {
             Ui.Reset();
