@@ -55,7 +55,9 @@ namespace Lorvevex.Tests
             Ui.Reset(withKey);
             Ui.SignIn();
             StockBatchStore.Add(Batches.Make(11, "Loja Principal", 1, Batches.Line("AH-52", 2, 450)));
-            StockBatchStore.Add(Batches.Make(12, "Loja Baixa", 2, Batches.Line("OL-01", 1, 180), Batches.Line("XX-99", 1, null, false)));
+            StockBatch older = Batches.Make(12, "Loja Baixa", 2, Batches.Line("OL-01", 1, 180), Batches.Line("XX-99", 1, null, false));
+            older.CreatedAt = new System.DateTime(2020, 1, 15, 10, 30, 0);
+            StockBatchStore.Add(older);
             using (var main = new MainForm())
             {
                 main.Show();
@@ -72,6 +74,15 @@ namespace Lorvevex.Tests
                     Assert.Equal(new[] { "Todas", "Armazém Matola", "Loja Baixa", "Loja Principal" }, lojas.Items.Cast<string>());
                     Assert.Equal(2, grid.Rows.Count);
                     lojas.SelectedItem = "Loja Baixa";
+                    Assert.Equal(1, grid.Rows.Count);
+                }
+                else
+                {
+                    var data = Ui.Field<DateTimePicker>(panel, "dtpData");
+                    data.Checked = true;
+                    data.Value = new System.DateTime(2020, 1, 15);
+                    Assert.Equal(new object[] { "15/01/2020 10:30" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Data"].Value));
+                    Ui.Click(panel, "btnActualizarHistorico");
                     Assert.Equal(1, grid.Rows.Count);
                 }
             }
