@@ -76,17 +76,13 @@ namespace Lorvevex.Config
         }
 
         /// <summary>
-        /// The image is read into memory and copied, so the file is not locked and can be
-        /// replaced while the logo is shown.
+        /// Null for a blank name or a missing file; the file stays free to be replaced while the
+        /// logo is shown.
         /// </summary>
         public static Image LoadLogoFile(string fileName)
         {
             if (string.IsNullOrWhiteSpace(fileName)) return null;
-            string path = Path.Combine(LogosFolder, fileName);
-            if (!File.Exists(path)) return null;
-            using (var stream = new MemoryStream(File.ReadAllBytes(path)))
-            using (var image = Image.FromStream(stream))
-                return new Bitmap(image);
+            return Assets.LoadFile(Path.Combine(LogosFolder, fileName));
         }
 
         public static Image LoadLogo(int storeId)
