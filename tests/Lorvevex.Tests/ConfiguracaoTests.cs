@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -36,17 +35,6 @@ namespace Lorvevex.Tests
         private static Button Button(Control row, string text)
         {
             return row.Controls.OfType<Button>().Single(b => b.Text == text);
-        }
-
-        private static string Logo(string name)
-        {
-            string path = Path.Combine(Ui.WorkDir, name);
-            using (var bmp = new Bitmap(30, 30))
-            {
-                using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Green);
-                bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
-            }
-            return path;
         }
 
         [Fact]
@@ -88,7 +76,7 @@ namespace Lorvevex.Tests
         {
             Ui.Reset();
             Ui.SignIn();
-            string logo = Logo("logo.png");
+            string logo = Ui.Logo("logo.png");
             using (var main = new MainForm())
             {
                 PanelConfiguracao panel = Open(main, "btnTabEmpresa");
@@ -136,7 +124,7 @@ namespace Lorvevex.Tests
         {
             Ui.Reset(withKey: false);
             string file = Path.Combine(Ui.WorkDir, "lojas.vsb");
-            StoreSettingsStore.Save(new StoreDocumentSettings { StoreId = 11, StoreName = "Loja Principal", Contact = "111", LogoFileName = StoreSettingsStore.ImportLogo(11, Logo("a.png")) });
+            StoreSettingsStore.Save(new StoreDocumentSettings { StoreId = 11, StoreName = "Loja Principal", Contact = "111", LogoFileName = StoreSettingsStore.ImportLogo(11, Ui.Logo("a.png")) });
             StoreSettingsStore.Save(new StoreDocumentSettings { StoreId = 13, StoreName = "Armazém Matola", Address = "EN4" });
             using (var main = new MainForm())
             {

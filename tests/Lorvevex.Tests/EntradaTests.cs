@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -52,6 +51,17 @@ namespace Lorvevex.Tests
             Ui.Click(panel, "btnImportar");
             Assert.True(Ui.Answered);
             return statuses;
+        }
+
+        /// <summary>Once the preview is ready: note each row's reference, quantity and status, then Cancelar.</summary>
+        private static Ui.Step PreviewThenCancel(Action<string[]> seen)
+        {
+            return Ui.On("ModalImportarEntrada", modal =>
+            {
+                seen(Ui.Field<DataGridView>(modal, "dgvPreview").Rows.Cast<DataGridViewRow>()
+                    .Select(r => r.Cells["Referencia"].Value + " " + r.Cells["Quantidade"].Value + ": " + r.Cells["Estado"].Value).ToArray());
+                Ui.Click(modal, "btnCancelar");
+            }, ready: modal => Ui.Field<Button>(modal, "btnConfirmarImportacao").Enabled);
         }
 
         [Fact]
@@ -138,12 +148,7 @@ namespace Lorvevex.Tests
                         Ui.Click(modal, "btnEscolherFicheiro");
                     }),
                     Ui.File(sample),
-                    Ui.On("ModalImportarEntrada", modal =>
-                    {
-                        preview = Ui.Field<DataGridView>(modal, "dgvPreview").Rows.Cast<DataGridViewRow>()
-                            .Select(r => r.Cells["Referencia"].Value + " " + r.Cells["Quantidade"].Value + ": " + r.Cells["Estado"].Value).ToArray();
-                        Ui.Click(modal, "btnCancelar");
-                    }, ready: modal => Ui.Field<Button>(modal, "btnConfirmarImportacao").Enabled));
+                    PreviewThenCancel(rows => preview = rows));
                 Ui.Click(panel, "btnImportar");
                 Assert.True(Ui.Answered);
             }
@@ -177,12 +182,7 @@ namespace Lorvevex.Tests
                 Ui.Answer(
                     Ui.On("ModalImportarEntrada", modal => Ui.Click(modal, "btnEscolherFicheiro")),
                     Ui.File(xlsx),
-                    Ui.On("ModalImportarEntrada", modal =>
-                    {
-                        preview = Ui.Field<DataGridView>(modal, "dgvPreview").Rows.Cast<DataGridViewRow>()
-                            .Select(r => r.Cells["Referencia"].Value + " " + r.Cells["Quantidade"].Value + ": " + r.Cells["Estado"].Value).ToArray();
-                        Ui.Click(modal, "btnCancelar");
-                    }, ready: modal => Ui.Field<Button>(modal, "btnConfirmarImportacao").Enabled));
+                    PreviewThenCancel(rows => preview = rows));
                 Ui.Click(panel, "btnImportar");
                 Assert.True(Ui.Answered);
             }
@@ -194,12 +194,7 @@ namespace Lorvevex.Tests
         {
             Ui.Reset();
             Ui.SignIn();
-            string logo = Path.Combine(Ui.WorkDir, "logo.png");
-            using (var bmp = new Bitmap(40, 20))
-            {
-                using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Red);
-                bmp.Save(logo, System.Drawing.Imaging.ImageFormat.Png);
-            }
+            string logo = Ui.Logo("logo.png");
             StoreSettingsStore.Save(new StoreDocumentSettings
             {
                 StoreId = 11, StoreName = "Loja Principal", LogoFileName = StoreSettingsStore.ImportLogo(11, logo),

@@ -181,6 +181,18 @@ namespace Lorvevex.Tests
             };
         }
 
+        /// <summary>A small PNG in the work folder, for a store's logo.</summary>
+        public static string Logo(string name)
+        {
+            string path = Path.Combine(WorkDir, name);
+            using (var bmp = new System.Drawing.Bitmap(30, 30))
+            {
+                using (var g = System.Drawing.Graphics.FromImage(bmp)) g.Clear(System.Drawing.Color.Green);
+                bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            return path;
+        }
+
         public static string PdfText(string path)
         {
             var psi = new ProcessStartInfo("pdftotext", "-layout \"" + path + "\" -")
