@@ -375,7 +375,7 @@ namespace Lorvevex {
       // 
       this.pnlStatusBar.BackColor = System.Drawing.Color.White;
       this.pnlStatusBar.Dock = System.Windows.Forms.DockStyle.Bottom;
-      this.pnlStatusBar.Height = 20;
+      this.pnlStatusBar.Size = new System.Drawing.Size(1280, 20);
       this.pnlStatusBar.Controls.Add(this.lblConnectionStatus);
       this.pnlStatusBar.Controls.Add(this.pnlConnectionDot);
       this.pnlStatusBar.Controls.Add(this.loadingBar);

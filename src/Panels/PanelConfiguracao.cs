@@ -1281,8 +1281,8 @@ namespace Lorvevex.Panels
             this.pnlEmpresa.AutoScroll = true;
             this.pnlEmpresa.Visible = false;
             this.pnlEmpresa.Controls.Add(this.pnlDocBg);
-            this.pnlEmpresa.Controls.Add(this.pnlEmpresaList);
             this.pnlEmpresa.Controls.Add(this.lblEmpresaEmpty);
+            this.pnlEmpresa.Controls.Add(this.pnlEmpresaList);
             this.pnlEmpresa.Controls.Add(this.btnEmpresaActualizar);
             this.pnlEmpresa.Controls.Add(this.btnEmpresaExportar);
             this.pnlEmpresa.Controls.Add(this.btnEmpresaImportar);

@@ -81,6 +81,7 @@ namespace Lorvevex.Tests
             {
                 PanelConfiguracao panel = Open(main, "btnTabEmpresa");
                 Ui.Pump(() => Ui.Field<Panel>(panel, "pnlEmpresaList").Controls.Count == 3);
+                Assert.False(Ui.Field<Label>(panel, "lblEmpresaEmpty").Visible);
                 Panel row = Row(panel, "Loja Baixa");
                 // Unsaved fields show the store's details from Vendus.
                 Assert.Equal(new[] { "+258 84 300 4000", "Rua da Mesquita, 45, Maputo", "400123457" }, Fields(row).Select(t => t.Text));
@@ -116,6 +117,23 @@ namespace Lorvevex.Tests
                 Panel row = Row(panel, "Loja Baixa");
                 Assert.Equal(new[] { "+258 82 999 0000", "Praça da Independência 1", "" }, Fields(row).Select(t => t.Text));
                 Assert.NotNull(row.Controls.OfType<PictureBox>().Single().Image);
+            }
+        }
+
+        [Fact]
+        public void Loja_tab_with_a_wrong_key_shows_no_stores_found_in_front_of_the_empty_list()
+        {
+            Ui.Reset();
+            var settings = AppSettings.Load();
+            settings.ApiKey = "wrong-key";
+            settings.Save();
+            using (var main = new MainForm())
+            {
+                PanelConfiguracao panel = Open(main, "btnTabEmpresa");
+                var empty = Ui.Field<Label>(panel, "lblEmpresaEmpty");
+                Ui.Pump(() => empty.Visible && Ui.Field<Button>(panel, "btnEmpresaActualizar").Enabled);
+                Assert.Empty(Ui.Field<Panel>(panel, "pnlEmpresaList").Controls);
+                Assert.Same(empty, Ui.Field<Panel>(panel, "pnlEmpresa").GetChildAtPoint(new System.Drawing.Point(empty.Left + 10, empty.Top + 10)));
             }
         }
 

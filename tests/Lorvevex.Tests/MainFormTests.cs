@@ -19,6 +19,8 @@ namespace Lorvevex.Tests
                 Assert.Equal("Lorvevex - Loja Teste - PRO 30 dias restantes", main.Text);
                 var status = Ui.Field<Label>(main, "lblConnectionStatus");
                 Ui.Pump(() => status.Text == "Online");
+                // The status sits at the right end of the docked status bar, not past the window's edge.
+                Assert.InRange(status.Right, main.ClientSize.Width - 100, Ui.Field<Panel>(main, "pnlStatusBar").ClientSize.Width);
 
                 var title = Ui.Field<Label>(main, "lblSectionTitle");
                 Assert.Equal("Entrada", title.Text);
