@@ -220,6 +220,11 @@ namespace Lorvevex {
         components.Dispose();
       }
       base.Dispose(disposing);
+      // The icons loaded from disk are the form's own, so they go with it.
+      if (disposing) {
+        _titleBarIcon?.Dispose();
+        _taskbarIcon?.Dispose();
+      }
     }
 
     void InitializeComponent() {

@@ -509,9 +509,11 @@ namespace Lorvevex
                 return;
             }
 
-            // Neither button is re-enabled, because the method always ends by closing the dialog.
+            // No button is re-enabled, because the method always ends by closing the dialog. File
+            // choice is closed too, so a new preview cannot clear the rows being sent.
             btnConfirmarImportacao.Enabled = false;
             btnCancelar.Enabled = false;
+            btnEscolherFicheiro.Enabled = false;
             SetBusy(true);
 
             string batchObs = string.Format(

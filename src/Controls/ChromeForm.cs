@@ -142,7 +142,9 @@ namespace Lorvevex.Controls
 
             if (m.Msg == WM_NCHITTEST)
             {
-                int lParam = m.LParam.ToInt32();
+                // Read through Int64: a 64-bit process may get the packed value zero-extended,
+                // which ToInt32 would refuse with an overflow when Y is negative.
+                int lParam = unchecked((int)m.LParam.ToInt64());
                 // Coordinates are signed 16-bit values; the short cast keeps negative positions on
                 // monitors left of or above the primary one.
                 int screenX = (short)(lParam & 0xFFFF);

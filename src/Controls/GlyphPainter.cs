@@ -48,8 +48,9 @@ namespace Lorvevex.Controls
             }
 
             // Restored after the pen and brush are disposed so later drawing by the caller is not
-            // scaled.
+            // scaled. The Graphics keeps its own copy, so the saved matrix is released.
             g.Transform = previousTransform;
+            previousTransform.Dispose();
             g.SmoothingMode = previousSmoothing;
         }
 

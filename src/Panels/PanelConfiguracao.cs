@@ -346,8 +346,9 @@ namespace Lorvevex.Panels
         {
             pnlEmpresaList.SuspendLayout();
 
-            // Controls.Clear only detaches the rows. The logo images are disposed first so their
-            // GDI handles are released on every rebuild.
+            // Controls.Clear only detaches the rows, so the rows and their logo images are disposed
+            // too, releasing their window and GDI handles on every rebuild.
+            List<Control> oldRows = pnlEmpresaList.Controls.Cast<Control>().ToList();
             foreach (Control existing in pnlEmpresaList.Controls)
             {
                 PictureBox pic = existing.Controls.OfType<PictureBox>().FirstOrDefault();
@@ -355,6 +356,7 @@ namespace Lorvevex.Panels
                     pic.Image.Dispose();
             }
             pnlEmpresaList.Controls.Clear();
+            oldRows.ForEach(row => row.Dispose());
 
             int y = 0;
             // Rows are sorted by title, ignoring case. Each row advances y by its height plus a

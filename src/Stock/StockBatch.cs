@@ -85,15 +85,15 @@ namespace Lorvevex.Stock
         {
             // Newest first is for display only. Add, MarkPrinted and MergeFrom use the unsorted
             // list, so the file keeps the order in which batches were added.
-            return ReadRaw().OrderByDescending(b => b.CreatedAt).ToList();
+            return ReadRaw(false).OrderByDescending(b => b.CreatedAt).ToList();
         }
 
         private static List<StockBatch> LoadAllUnsorted()
         {
-            return ReadRaw();
+            return ReadRaw(true);
         }
 
-        private static List<StockBatch> ReadRaw()
+        private static List<StockBatch> ReadRaw(bool forWrite)
         {
             try
             {
@@ -102,7 +102,7 @@ namespace Lorvevex.Stock
                     // The encrypted file takes priority. The plaintext legacy file is read only
                     // while no .dat file exists.
                     string json = StockBatchCrypto.TryDecrypt(File.ReadAllBytes(FilePath));
-                    if (json == null) return new List<StockBatch>();
+                    if (json == null) throw new InvalidDataException("O histórico local não pôde ser lido.");
                     var ser = new JavaScriptSerializer { MaxJsonLength = Int32.MaxValue };
                     return ser.Deserialize<List<StockBatch>>(json) ?? new List<StockBatch>();
                 }
@@ -113,9 +113,10 @@ namespace Lorvevex.Stock
                     return ser.Deserialize<List<StockBatch>>(json) ?? new List<StockBatch>();
                 }
             }
-            catch { }
-            // Any read, decrypt or parse failure ends here with an empty list instead of an
-            // exception.
+            catch when (!forWrite) { }
+            // A read, decrypt or parse failure ends here with an empty list for display only. Add,
+            // MarkPrinted, MergeFrom and ExportTo get the exception instead, so none of them
+            // writes out a list that lost the stored batches.
             return new List<StockBatch>();
         }
 

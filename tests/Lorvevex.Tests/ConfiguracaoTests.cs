@@ -198,8 +198,17 @@ namespace Lorvevex.Tests
                 Ui.Answer(Ui.File(file));
                 Ui.Click(panel, "btnHistImportar");
                 Assert.Equal("Importação concluída — 1 entrada(s) nova(s) adicionada(s).", status.Text);
+                Assert.Equal(new[] { a.Id, b.Id }.OrderBy(x => x), StockBatchStore.LoadAll().Select(x => x.Id).OrderBy(x => x));
+
+                // A stored history that can't be read (here cut short) is an error, and is kept as it is.
+                string store = Path.Combine(Ui.ConfigHome, "Lorvevex", "stock_batches.dat");
+                byte[] damaged = File.ReadAllBytes(store).Take(101).ToArray();
+                File.WriteAllBytes(store, damaged);
+                Ui.Answer(Ui.File(file));
+                Ui.Click(panel, "btnHistImportar");
+                Assert.Equal("Erro ao importar: O histórico local não pôde ser lido.", status.Text);
+                Assert.Equal(damaged, File.ReadAllBytes(store));
             }
-            Assert.Equal(new[] { a.Id, b.Id }.OrderBy(x => x), StockBatchStore.LoadAll().Select(x => x.Id).OrderBy(x => x));
         }
 
         [Fact]

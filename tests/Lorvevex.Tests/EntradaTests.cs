@@ -33,6 +33,7 @@ namespace Lorvevex.Tests
         private static string[] Import(PanelStock panel, string store, string file)
         {
             string[] statuses = null;
+            bool choiceOpenWhileSending = true;
             Ui.Answer(
                 Ui.On("ModalImportarEntrada", modal =>
                 {
@@ -46,10 +47,13 @@ namespace Lorvevex.Tests
                     statuses = Ui.Field<DataGridView>(modal, "dgvPreview").Rows.Cast<DataGridViewRow>()
                         .Select(r => r.Cells["Referencia"].Value + ": " + r.Cells["Estado"].Value).ToArray();
                     Ui.Click(modal, "btnConfirmarImportacao");
+                    choiceOpenWhileSending = Ui.Field<Button>(modal, "btnEscolherFicheiro").Enabled;
                 }, ready: modal => Ui.Field<Button>(modal, "btnConfirmarImportacao").Enabled),
                 Ui.Press("OK"));
             Ui.Click(panel, "btnImportar");
             Assert.True(Ui.Answered);
+            // While the rows are being sent, no other file can be chosen to replace them.
+            Assert.False(choiceOpenWhileSending);
             return statuses;
         }
 
