@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using Lorvevex.Config;
 
 namespace Lorvevex.Api
 {
@@ -27,7 +28,7 @@ namespace Lorvevex.Api
         public VendusApiClient(string apiKey, string baseUrl)
         {
             _apiKey = apiKey ?? string.Empty;
-            _baseUrl = string.IsNullOrWhiteSpace(baseUrl) ? "https://www.vendus.co.mz/ws/v1.1/" : baseUrl;
+            _baseUrl = string.IsNullOrWhiteSpace(baseUrl) ? AppSettings.DefaultBaseUrl : baseUrl;
             // A trailing slash is ensured so that paths like "account/" join correctly, for
             // example ".../v1.1/" + "account/".
             if (!_baseUrl.EndsWith("/")) _baseUrl = _baseUrl + "/";

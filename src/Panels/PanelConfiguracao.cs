@@ -90,7 +90,7 @@ namespace Lorvevex.Panels
             // A blank saved URL shows the default service address, and CurrentBaseUrl applies the
             // same default when the field is cleared.
             txtBaseUrl.Text = string.IsNullOrWhiteSpace(_settings.BaseUrl)
-                ? "https://www.vendus.co.mz/ws/v1.1/"
+                ? AppSettings.DefaultBaseUrl
                 : _settings.BaseUrl;
             txtDocLabel.Text = string.IsNullOrWhiteSpace(_settings.DocumentLabel) ? "Entrada" : _settings.DocumentLabel;
 
@@ -153,7 +153,7 @@ namespace Lorvevex.Panels
         private string CurrentBaseUrl()
         {
             return string.IsNullOrWhiteSpace(txtBaseUrl.Text)
-                ? "https://www.vendus.co.mz/ws/v1.1/"
+                ? AppSettings.DefaultBaseUrl
                 : txtBaseUrl.Text.Trim();
         }
 
