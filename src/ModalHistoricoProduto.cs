@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Lorvevex.Api;
+using Lorvevex.Stock;
 
 namespace Lorvevex
 {
@@ -25,8 +27,8 @@ namespace Lorvevex
             // opening.
             try
             {
-                string icoPath = Lorvevex.Assets.PathOf("app.ico");
-                if (System.IO.File.Exists(icoPath)) this.Icon = new Icon(icoPath);
+                string icoPath = Assets.PathOf("app.ico");
+                if (File.Exists(icoPath)) this.Icon = new Icon(icoPath);
             }
             catch { }
         }
@@ -68,7 +70,7 @@ namespace Lorvevex
 
             var entries = new List<EntradaHistorico>();
 
-            var batches = Lorvevex.Stock.StockBatchStore.LoadAll();
+            var batches = StockBatchStore.LoadAll();
             foreach (var b in batches)
             {
                 foreach (var line in b.Lines)

@@ -95,7 +95,7 @@ namespace Lorvevex
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            Lorvevex.Native.DwmTitleBar.Apply(this, Theme.Blue, Color.White);
+            DwmTitleBar.Apply(this, Theme.Blue, Color.White);
         }
 
         /// <summary>
@@ -652,13 +652,13 @@ namespace Lorvevex
                 MessageBoxButtons.OK,
                 batch.FailureCount > 0 || !numeroSincronizado || !entradaSincronizada ? MessageBoxIcon.Warning : MessageBoxIcon.Information);
 
-            DialogResult = System.Windows.Forms.DialogResult.OK;
+            DialogResult = DialogResult.OK;
             Close();
         }
 
         private void btnCancelar_Click(object sender, EventArgs e)
         {
-            DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            DialogResult = DialogResult.Cancel;
             Close();
         }
 

@@ -223,7 +223,7 @@ namespace Lorvevex.Api
             return new LicencaInfo
             {
                 Label = Json.GetS(d, "label", "DEMO"),
-                ExpiresAt = string.IsNullOrWhiteSpace(expiresAt) ? (string)null : expiresAt,
+                ExpiresAt = string.IsNullOrWhiteSpace(expiresAt) ? null : expiresAt,
                 DiasRestantes = dias,
                 Ok = Convert.ToBoolean(Json.GetS(d, "ok", "false"), CultureInfo.InvariantCulture),
                 Expirada = Convert.ToBoolean(Json.GetS(d, "expirada", "false"), CultureInfo.InvariantCulture)

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading.Tasks;
 using Lorvevex.Config;
 
 namespace Lorvevex.Api
@@ -63,7 +64,7 @@ namespace Lorvevex.Api
             return "?" + string.Join("&", parts);
         }
 
-        private async System.Threading.Tasks.Task<string> GetAsync(string path, Dictionary<string, string> parameters, bool treatNotFoundAsEmpty = false)
+        private async Task<string> GetAsync(string path, Dictionary<string, string> parameters, bool treatNotFoundAsEmpty = false)
         {
             var allParams = parameters == null ? new Dictionary<string, string>() : new Dictionary<string, string>(parameters);
             // The API key is also sent as a query parameter, alongside the Basic auth header. Any
@@ -87,7 +88,7 @@ namespace Lorvevex.Api
             }
         }
 
-        private async System.Threading.Tasks.Task<string> PostAsync(string path, Dictionary<string, string> parameters)
+        private async Task<string> PostAsync(string path, Dictionary<string, string> parameters)
         {
             var allParams = parameters == null ? new Dictionary<string, string>() : new Dictionary<string, string>(parameters);
             if (!string.IsNullOrEmpty(_apiKey))
@@ -114,7 +115,7 @@ namespace Lorvevex.Api
             }
         }
 
-        private async System.Threading.Tasks.Task<string> ProcessResponseAsync(HttpResponseMessage response, bool treatNotFoundAsEmpty)
+        private async Task<string> ProcessResponseAsync(HttpResponseMessage response, bool treatNotFoundAsEmpty)
         {
             string body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
@@ -196,7 +197,7 @@ namespace Lorvevex.Api
             }
         }
 
-        private async System.Threading.Tasks.Task<List<Dictionary<string, object>>> GetAllPagesAsync(string path, Dictionary<string, string> parameters, bool treatNotFoundAsEmpty = false)
+        private async Task<List<Dictionary<string, object>>> GetAllPagesAsync(string path, Dictionary<string, string> parameters, bool treatNotFoundAsEmpty = false)
         {
             var all = new List<Dictionary<string, object>>();
             int pageSize = -1;
@@ -244,7 +245,7 @@ namespace Lorvevex.Api
             return all;
         }
 
-        public async System.Threading.Tasks.Task<bool> TestConnectionAsync()
+        public async Task<bool> TestConnectionAsync()
         {
             // Uses the helpdesk endpoint as a lightweight authenticated call
             string json = await GetAsync("helpdesk/", null).ConfigureAwait(false);
@@ -254,14 +255,14 @@ namespace Lorvevex.Api
             return obj != null;
         }
 
-        public async System.Threading.Tasks.Task<VendusAccount> GetAccountAsync()
+        public async Task<VendusAccount> GetAccountAsync()
         {
             string json = await GetAsync("account/", null).ConfigureAwait(false);
             var dict = Json.ParseObject(json);
             return dict == null ? null : VendusAccount.FromDict(dict);
         }
 
-        public async System.Threading.Tasks.Task<List<VendusStore>> GetStoresAsync()
+        public async Task<List<VendusStore>> GetStoresAsync()
         {
             var raw = await GetAllPagesAsync("stores/", null, true).ConfigureAwait(false);
             var list = new List<VendusStore>();
@@ -272,7 +273,7 @@ namespace Lorvevex.Api
             return list;
         }
 
-        public async System.Threading.Tasks.Task<List<VendusProduct>> GetProductsAsync(string query)
+        public async Task<List<VendusProduct>> GetProductsAsync(string query)
         {
             var parameters = new Dictionary<string, string>();
             if (!string.IsNullOrWhiteSpace(query))
@@ -288,7 +289,7 @@ namespace Lorvevex.Api
             return list;
         }
 
-        public async System.Threading.Tasks.Task<VendusStockUpdateResult> UpdateStockAsync(int productId, int storeId, decimal amount, string type, string obs)
+        public async Task<VendusStockUpdateResult> UpdateStockAsync(int productId, int storeId, decimal amount, string type, string obs)
         {
             var parameters = new Dictionary<string, string>
             {

@@ -136,7 +136,7 @@ namespace Lorvevex.Controls
                 Marshal.StructureToPtr(mmi, m.LParam, true);
                 // Zero tells the system the message was handled; base.WndProc is skipped so these
                 // values are kept.
-                m.Result = System.IntPtr.Zero;
+                m.Result = IntPtr.Zero;
                 return;
             }
 
@@ -161,14 +161,14 @@ namespace Lorvevex.Controls
 
                     // Corners are tested before single edges, since a corner point also satisfies
                     // both edge tests.
-                    if (top && left) { m.Result = (System.IntPtr)HTTOPLEFT; return; }
-                    if (top && right) { m.Result = (System.IntPtr)HTTOPRIGHT; return; }
-                    if (bottom && left) { m.Result = (System.IntPtr)HTBOTTOMLEFT; return; }
-                    if (bottom && right) { m.Result = (System.IntPtr)HTBOTTOMRIGHT; return; }
-                    if (left) { m.Result = (System.IntPtr)HTLEFT; return; }
-                    if (right) { m.Result = (System.IntPtr)HTRIGHT; return; }
-                    if (top) { m.Result = (System.IntPtr)HTTOP; return; }
-                    if (bottom) { m.Result = (System.IntPtr)HTBOTTOM; return; }
+                    if (top && left) { m.Result = (IntPtr)HTTOPLEFT; return; }
+                    if (top && right) { m.Result = (IntPtr)HTTOPRIGHT; return; }
+                    if (bottom && left) { m.Result = (IntPtr)HTBOTTOMLEFT; return; }
+                    if (bottom && right) { m.Result = (IntPtr)HTBOTTOMRIGHT; return; }
+                    if (left) { m.Result = (IntPtr)HTLEFT; return; }
+                    if (right) { m.Result = (IntPtr)HTRIGHT; return; }
+                    if (top) { m.Result = (IntPtr)HTTOP; return; }
+                    if (bottom) { m.Result = (IntPtr)HTBOTTOM; return; }
                 }
 
                 // Drag the window by the title bar empty area.
@@ -183,13 +183,13 @@ namespace Lorvevex.Controls
                     {
                         // Caption buttons report client so they get their own clicks instead of
                         // starting a drag.
-                        m.Result = (System.IntPtr)HTCLIENT;
+                        m.Result = (IntPtr)HTCLIENT;
                         return;
                     }
 
                     // Caption lets the system drag the window and maximise it on double click,
                     // including over the logo.
-                    m.Result = (System.IntPtr)HTCAPTION;
+                    m.Result = (IntPtr)HTCAPTION;
                     return;
                 }
             }

@@ -9,6 +9,8 @@ using System.Windows.Forms;
 using Lorvevex.Api;
 using Lorvevex.Config;
 using Lorvevex.Controls;
+using Lorvevex.Licensing;
+using Lorvevex.Stock;
 
 namespace Lorvevex.Panels
 {
@@ -640,7 +642,7 @@ namespace Lorvevex.Panels
                 if (dlg.ShowDialog(FindForm()) != DialogResult.OK) return;
                 try
                 {
-                    Stock.StockBatchStore.ExportTo(dlg.FileName);
+                    StockBatchStore.ExportTo(dlg.FileName);
                     lblHistStatus.ForeColor = Theme.Success;
                     lblHistStatus.Text = "Histórico exportado: " + Path.GetFileName(dlg.FileName);
                 }
@@ -659,7 +661,7 @@ namespace Lorvevex.Panels
                 if (dlg.ShowDialog(FindForm()) != DialogResult.OK) return;
 
                 // A null result means the file was not recognised, and nothing is merged.
-                List<Stock.StockBatch> incoming = Stock.StockBatchStore.TryReadForeignFile(dlg.FileName);
+                List<StockBatch> incoming = StockBatchStore.TryReadForeignFile(dlg.FileName);
                 if (incoming == null)
                 {
                     lblHistStatus.ForeColor = Theme.Danger;
@@ -671,7 +673,7 @@ namespace Lorvevex.Panels
                 {
                     // MergeFrom returns how many entries were new. Zero means every entry in the
                     // file was already present.
-                    int added = Stock.StockBatchStore.MergeFrom(incoming);
+                    int added = StockBatchStore.MergeFrom(incoming);
                     lblHistStatus.ForeColor = Theme.Success;
                     lblHistStatus.Text = added > 0
                         ? $"Importação concluída — {added} entrada(s) nova(s) adicionada(s)."
@@ -700,7 +702,7 @@ namespace Lorvevex.Panels
         {
             // The session is checked before any network work. Without it, the buttons are never
             // disabled and the busy event is never raised.
-            if (!Lorvevex.Licensing.Sessao.IsAuthenticated)
+            if (!Sessao.IsAuthenticated)
             {
                 lblSyncStatus.ForeColor = Theme.Danger;
                 lblSyncStatus.Text = "Sessão inválida — inicie sessão novamente.";
@@ -714,13 +716,13 @@ namespace Lorvevex.Panels
 
             try
             {
-                List<Stock.StockBatch> local = Stock.StockBatchStore.LoadAll();
-                var client = new Lorvevex.Api.LorvevexApiClient(Lorvevex.Licensing.Sessao.Token);
+                List<StockBatch> local = StockBatchStore.LoadAll();
+                var client = new LorvevexApiClient(Sessao.Token);
 
                 int enviados = 0, falhas = 0;
                 // All local entries are sent one at a time, so a large history means one request
                 // per entry.
-                foreach (Stock.StockBatch batch in local)
+                foreach (StockBatch batch in local)
                 {
                     // Null entries are skipped and counted neither as sent nor as failed.
                     if (batch == null) continue;
@@ -728,7 +730,7 @@ namespace Lorvevex.Panels
                     // ConfigureAwait(true) resumes on the UI thread, which the label updates below
                     // require.
                     try { await client.PostEntradaAsync(batch).ConfigureAwait(true); enviados++; }
-                    catch (Lorvevex.Api.LorvevexApiException) { falhas++; }
+                    catch (LorvevexApiException) { falhas++; }
                 }
 
                 // Any failure turns the whole status red even if most entries were sent. For
@@ -752,7 +754,7 @@ namespace Lorvevex.Panels
 
         private async void btnBackupCriar_Click(object sender, EventArgs e)
         {
-            if (!Lorvevex.Licensing.Sessao.IsAuthenticated)
+            if (!Sessao.IsAuthenticated)
             {
                 lblSyncStatus.ForeColor = Theme.Danger;
                 lblSyncStatus.Text = "Sessão inválida — inicie sessão novamente.";
@@ -770,17 +772,17 @@ namespace Lorvevex.Panels
 
                 try
                 {
-                    var client = new Lorvevex.Api.LorvevexApiClient(Lorvevex.Licensing.Sessao.Token);
+                    var client = new LorvevexApiClient(Sessao.Token);
                     // The file is written only after the full list has been downloaded. A download
                     // failure therefore creates no file from this method.
-                    List<Stock.StockBatch> fromServer = await client.GetEntradasAsync().ConfigureAwait(true);
+                    List<StockBatch> fromServer = await client.GetEntradasAsync().ConfigureAwait(true);
 
-                    Stock.StockBatchStore.ExportListTo(dlg.FileName, fromServer);
+                    StockBatchStore.ExportListTo(dlg.FileName, fromServer);
 
                     lblSyncStatus.ForeColor = Theme.Success;
                     lblSyncStatus.Text = $"Backup criado: {fromServer.Count} entrada(s) ({Path.GetFileName(dlg.FileName)}).";
                 }
-                catch (Lorvevex.Api.LorvevexApiException ex)
+                catch (LorvevexApiException ex)
                 {
                     lblSyncStatus.ForeColor = Theme.Danger;
                     lblSyncStatus.Text = "Erro ao criar backup: " + ex.Message;
@@ -800,7 +802,7 @@ namespace Lorvevex.Panels
 
         private async void btnBackupRestaurar_Click(object sender, EventArgs e)
         {
-            if (!Lorvevex.Licensing.Sessao.IsAuthenticated)
+            if (!Sessao.IsAuthenticated)
             {
                 lblSyncStatus.ForeColor = Theme.Danger;
                 lblSyncStatus.Text = "Sessão inválida — inicie sessão novamente.";
@@ -811,7 +813,7 @@ namespace Lorvevex.Panels
             {
                 if (dlg.ShowDialog(FindForm()) != DialogResult.OK) return;
 
-                List<Stock.StockBatch> incoming = Stock.StockBatchStore.TryReadForeignFile(dlg.FileName);
+                List<StockBatch> incoming = StockBatchStore.TryReadForeignFile(dlg.FileName);
                 if (incoming == null)
                 {
                     lblSyncStatus.ForeColor = Theme.Danger;
@@ -835,16 +837,16 @@ namespace Lorvevex.Panels
 
                 try
                 {
-                    var client = new Lorvevex.Api.LorvevexApiClient(Lorvevex.Licensing.Sessao.Token);
+                    var client = new LorvevexApiClient(Sessao.Token);
 
                     int enviados = 0, falhas = 0;
                     // Entries are re-sent individually, with the same skip and count rules as the
                     // upload above.
-                    foreach (Stock.StockBatch batch in incoming)
+                    foreach (StockBatch batch in incoming)
                     {
                         if (batch == null) continue;
                         try { await client.PostEntradaAsync(batch).ConfigureAwait(true); enviados++; }
-                        catch (Lorvevex.Api.LorvevexApiException) { falhas++; }
+                        catch (LorvevexApiException) { falhas++; }
                     }
 
                     lblSyncStatus.ForeColor = falhas > 0 ? Theme.Danger : Theme.Success;
