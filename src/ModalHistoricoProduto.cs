@@ -65,8 +65,8 @@ namespace Lorvevex
             this.Text = "Histórico de Entradas";
             // The subtitle shows the reference, falling back to the barcode when the reference is
             // empty.
-            string header = string.IsNullOrEmpty(product.Reference) ? product.Barcode : product.Reference;
-            lblSubtitulo.Text = string.Format(CultureInfo.InvariantCulture, "{0}  •  {1}", product.Title, header);
+            string code = string.IsNullOrEmpty(product.Reference) ? product.Barcode : product.Reference;
+            lblSubtitulo.Text = string.Format(CultureInfo.InvariantCulture, "{0}  •  {1}", product.Title, code);
 
             var entries = new List<EntradaHistorico>();
 

@@ -552,8 +552,8 @@ namespace Lorvevex
                     {
                         // Prefers the quantity for the store that was updated and falls back to
                         // the total across stores when that store is not listed.
-                        VendusProductStock line = result.Stores.FirstOrDefault(s => s.StoreId == _previewStore.Id);
-                        row.Line.NewStock = line != null ? line.Quantity : result.Total;
+                        VendusProductStock storeStock = result.Stores.FirstOrDefault(s => s.StoreId == _previewStore.Id);
+                        row.Line.NewStock = storeStock != null ? storeStock.Quantity : result.Total;
                     }
                 }
                 catch (VendusApiException ex)

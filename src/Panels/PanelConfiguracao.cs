@@ -552,9 +552,9 @@ namespace Lorvevex.Panels
                         // The record is read again at click time rather than reusing the object
                         // captured when the row was built, and only the logo name is changed on
                         // it.
-                        StoreDocumentSettings s2 = StoreSettingsStore.GetOrCreate(store.Id, store.Title);
-                        s2.LogoFileName = fileName;
-                        StoreSettingsStore.Save(s2);
+                        StoreDocumentSettings current = StoreSettingsStore.GetOrCreate(store.Id, store.Title);
+                        current.LogoFileName = fileName;
+                        StoreSettingsStore.Save(current);
 
                         // The new image is assigned before the old one is disposed, so the
                         // PictureBox never holds a disposed image. If loading or import throws,
