@@ -193,7 +193,8 @@ namespace Lorvevex.Tests
                 Ui.Click(panel, "btnHistExportar");
                 Assert.Equal("Histórico exportado: historico.vsb", status.Text);
 
-                File.Delete(Path.Combine(Ui.ConfigHome, "Lorvevex", "stock_batches.dat"));
+                string store = Path.Combine(Ui.ConfigHome, "Lorvevex", "stock_batches.dat");
+                File.Delete(store);
                 StockBatchStore.Add(a);
                 Ui.Answer(Ui.File(file));
                 Ui.Click(panel, "btnHistImportar");
@@ -201,7 +202,6 @@ namespace Lorvevex.Tests
                 Assert.Equal(new[] { a.Id, b.Id }.OrderBy(x => x), StockBatchStore.LoadAll().Select(x => x.Id).OrderBy(x => x));
 
                 // A stored history that can't be read (here cut short) is an error, and is kept as it is.
-                string store = Path.Combine(Ui.ConfigHome, "Lorvevex", "stock_batches.dat");
                 byte[] damaged = File.ReadAllBytes(store).Take(101).ToArray();
                 File.WriteAllBytes(store, damaged);
                 Ui.Answer(Ui.File(file));
